@@ -65,6 +65,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ProxyKeptWhenTemplateIsMissing()
+		{
+			string output;
+			Run(out output);
+			File.Delete(_template);
+			Assert.Equal(0, Run(out output));
+			Assert.Contains("Carriageway.Draw runs", output);
+		}
+
+		[Fact]
 		public void TemplateThatDoesNotCompileIsReported()
 		{
 			File.WriteAllText(_template, "public class %SubassemblyClassName_Proxy% {");

@@ -48,7 +48,7 @@ namespace Subassembly
 				}
 				else
 				{
-					return;
+					//No template: keep the existing proxy dll.
 				}
 			}
 
