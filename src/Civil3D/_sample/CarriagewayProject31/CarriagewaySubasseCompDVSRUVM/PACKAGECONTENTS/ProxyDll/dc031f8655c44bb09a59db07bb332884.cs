@@ -66,8 +66,8 @@ namespace Subassembly
 				//Fill the referenced assemblies.
 				string sysWinForm = "System.Windows.Forms.dll";
 				string csharp = "Microsoft.CSharp.dll";
-				string accore = "System.dll";
-				string[] assembliesReferenced = new string[] { sysWinForm, csharp, accore };
+				string system = "System.dll";
+				string[] assembliesReferenced = new string[] { sysWinForm, csharp, system };
 
 				if (File.Exists(dllFile))
 					File.Delete(dllFile);
